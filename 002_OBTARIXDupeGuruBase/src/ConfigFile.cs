@@ -101,4 +101,43 @@ namespace OBTARIX.DupeGuru.Base
             BaseClear();
         }
     }
+
+    public class ColumnElement : ConfigurationElement
+    {
+        public ColumnElement() { }
+        public ColumnElement(Int32 index, Int32 width)
+        {
+            Index = index;
+            Width = width;
+        }
+
+        [ConfigurationPropertyAttribute("Index", IsKey = true, IsRequired = true)]
+        public Int32 Index
+        {
+            get { return (Int32)this["Index"]; }
+            set { this["Index"] = value; }
+        }
+        [ConfigurationPropertyAttribute("Width", DefaultValue = 100)]
+        public Int32 Width
+        {
+            get { return (Int32)this["Width"]; }
+            set { this["Width"] = value; }
+        }
+    }
+
+    public class RecentDirectoryElement : ConfigurationElement
+    {
+        public RecentDirectoryElement() { }
+        public RecentDirectoryElement(String path)
+        {
+            Path = path;
+        }
+
+        [ConfigurationPropertyAttribute("Path", IsKey = true, IsRequired = true)]
+        public String Path
+        {
+            get { return (String)this["Path"]; }
+            set { this["Path"] = value; }
+        }
+    }
 }

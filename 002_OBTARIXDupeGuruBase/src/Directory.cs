@@ -30,7 +30,7 @@ namespace OBTARIX.DupeGuru.Base
                 if (_items == null)
                 {
                     _items = new List<Directory>();
-                    // These Python calls run without _Lock, unlike the rest of the wrapper.
+                    _Lock();
                     PyObject pyList = _py.GetAttr("dirs");
                     PyList pyListItems = PyList.AsList(pyList);
                     for (Int32 i = 0; i < pyListItems.Length(); i++)
@@ -40,6 +40,7 @@ namespace OBTARIX.DupeGuru.Base
                         Directory dir = new Directory(pyListItems[i]);
                         _items.Add(dir);
                     }
+                    _Unlock();
                 }
                 return _items;
             }

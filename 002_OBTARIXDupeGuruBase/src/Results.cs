@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Python.Runtime;
 using System.Runtime.CompilerServices;
-using OBTARIX.Controls.Tree.Base;
+using HS.Controls.Tree.Base;
 
 namespace OBTARIX.DupeGuru.Base
 {
@@ -25,7 +25,7 @@ namespace OBTARIX.DupeGuru.Base
     /// </summary>
     public class Py
     {
-        private IntPtr _gil;
+        private Stack<Python.Runtime.Py.GILState> _gil = new Stack<Python.Runtime.Py.GILState>();
         public PyObject _py;
 
         public Py(PyObject pyRef)
@@ -33,16 +33,16 @@ namespace OBTARIX.DupeGuru.Base
             _py=pyRef;
         }
         /// <summary>
-        /// Stores the handle in a field, so nested locking on the same wrapper overwrites it; pair
-        /// each _Lock with one _Unlock.
+        /// Keeps one lock state per call, so nested locking on the same wrapper is released in
+        /// order; pair each _Lock with one _Unlock.
         /// </summary>
         protected void _Lock()
         {
-            _gil = PythonEngine.AcquireLock();
+            _gil.Push(Python.Runtime.Py.GIL());
         }
         protected void _Unlock()
         {
-            PythonEngine.ReleaseLock(_gil);
+            _gil.Pop().Dispose();
         }
     }
     /// <summary>
@@ -237,7 +237,7 @@ namespace OBTARIX.DupeGuru.Base
             try
             {
                 _Lock();
-                // If this call throws, _Unlock is skipped and the lock stays held.
+                // If this call throws, the catch releases the lock.
                 _py.InvokeMethod("rename", new PyString(newName));
                 _Unlock();
                 // Both column caches are dropped because the name and path they hold are now
@@ -248,6 +248,7 @@ namespace OBTARIX.DupeGuru.Base
             }
             catch 
             {
+                _Unlock();
                 return false;
             }
         }
@@ -274,7 +275,7 @@ namespace OBTARIX.DupeGuru.Base
             get 
             {
                 _Lock();
-                Int32 count=_py.Length();
+                Int32 count=(Int32)_py.Length();
                 _Unlock();
                 return count; 
             }
@@ -550,6 +551,13 @@ namespace OBTARIX.DupeGuru.Base
                 }
                 Groups.Remove(dupeGroup);
                 _py_to_group.Remove(dupeGroup._py);
+            }
+            else
+            {
+                // A removed reference leaves the group a new one: the group and the flat list are
+                // read again.
+                dupeGroup.Invalidate();
+                _dupes = null;
             }
         }
         public void SortDupes(Int32 key, Boolean asc)
