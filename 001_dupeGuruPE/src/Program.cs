@@ -21,14 +21,17 @@ namespace dupeGuru_PE {
             appdata = System.IO.Path.Combine(appdata, Application.ProductName);
             _appdata = appdata;
             PythonEngine.Initialize();
+            // The thread that starts the engine holds its lock: it is freed for every thread and
+            // taken back before the shutdown.
+            IntPtr threadState = PythonEngine.BeginAllowThreads();
             // The app object and preferences are built under the engine lock; the lock is released
             // before the UI starts.
-            IntPtr gs = PythonEngine.AcquireLock();
-            PyObject app_pe = PythonEngine.ImportModule("dupeguru.app_pe_dotnet");
+            Python.Runtime.Py.GILState gs = Python.Runtime.Py.GIL();
+            PyObject app_pe = Python.Runtime.Py.Import("dupeguru.app_pe_dotnet");
             PyObject DupeGuruPE = app_pe.GetAttr("DupeGuruPE");
             OBTARIX.DupeGuru.Base.Global.App = new App(DupeGuruPE.Invoke(new PyString(_appdata)));
             Global.pref = new Preferences();
-            PythonEngine.ReleaseLock(gs);
+            gs.Dispose();
             // Ok, we're loaded!
             OBTARIX.DupeGuru.Base.Global.App.LoadIgnoreList();
             HS.Dialogs.ProgressDialog.ShowProgressDialog("Loading results...", new HS.Dialogs.Work(OBTARIX.DupeGuru.Base.Global.App.Load));
@@ -38,6 +41,9 @@ namespace dupeGuru_PE {
             Global.pref.Save();
             OBTARIX.DupeGuru.Base.Global.App.SaveIgnoreList();
             OBTARIX.DupeGuru.Base.Global.App.Save();
+            PythonEngine.EndAllowThreads(threadState);
+            // Nothing is kept for a reload of the engine: the process ends.
+            RuntimeData.FormatterType = typeof(NoopFormatter);
             PythonEngine.Shutdown();
         }
     }
