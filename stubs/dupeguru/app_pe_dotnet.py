@@ -4,6 +4,7 @@
 # marks, renames and keeps the results, the ignore list and the picture cache in the app data folder.
 import datetime
 import json
+import math
 import os
 
 BLOCK_COUNT = 15
@@ -11,7 +12,7 @@ PICTURE_EXTENSIONS = ('.png', '.jpg', '.jpeg', '.bmp', '.gif', '.tif', '.tiff')
 NORMAL, REFERENCE, EXCLUDED = 0, 1, 2
 
 def format_size(size, delta=False):
-    return ('%+d KB' if delta else '%d KB') % round(size / 1024.0)
+    return ('%+d KB' % round(size / 1024.0)) if delta else ('%d KB' % math.ceil(size / 1024.0))
 
 def format_time(timestamp):
     return datetime.datetime.fromtimestamp(timestamp).strftime('%Y/%m/%d %H:%M:%S')
@@ -141,7 +142,6 @@ class Results(object):
         old_ref = group.ref
         group.dupes[group.dupes.index(dupe)] = old_ref
         group.ref = dupe
-        old_ref.match, dupe.match = dupe.match, old_ref.match
         self.dupes[self.dupes.index(dupe)] = old_ref
         self.marked.discard(dupe)
 
@@ -247,6 +247,7 @@ class Scanner(object):
         at least min_match_percentage, a picture from a Reference folder first."""
         groups = []
         grouped = set()
+        blocks_of = dict(pictures)
         for i, (first, blocks) in enumerate(pictures):
             if first in grouped:
                 continue
@@ -259,11 +260,12 @@ class Scanner(object):
                     continue
                 percentage = blocks_match(blocks, other_blocks)
                 if percentage >= self.min_match_percentage:
-                    other.match = percentage
                     files.append(other)
             if len(files) > 1:
                 grouped.update(files)
                 files.sort(key=lambda f: not f.is_ref)
+                for f in files[1:]:
+                    f.match = blocks_match(blocks_of[files[0]], blocks_of[f])
                 files[0].match = max(f.match for f in files[1:])
                 groups.append(Group(files))
         return groups
@@ -347,7 +349,7 @@ class DupeGuruPE(object):
             ctime, mtime = format_time_delta(dupe.ctime - ref.ctime), format_time_delta(dupe.mtime - ref.mtime)
         return [os.path.basename(path), os.path.dirname(path), size, os.path.splitext(path)[1][1:],
                 '%d x %d' % tuple(dupe.dimensions), ctime, mtime, '%d' % dupe.match,
-                '%d' % len(group.dupes) if dupe is group.ref else '']
+                '%d' % len(group.dupes)]
 
     def AddDirectory(self, path):
         self.directories.add_path(path)
