@@ -34,6 +34,16 @@ namespace Tests {
         }
 
         /// <summary>
+        /// Scans with the given preferences, as the Directories window does.
+        /// </summary>
+        public static void Scan(dupeGuru_PE.App app, bool matchScaled, int filterHardness) {
+            dupeGuru_PE.Scanner scanner = (dupeGuru_PE.Scanner)app.Scanner;
+            scanner.MatchScaled = matchScaled;
+            scanner.FilterHardness = filterHardness;
+            app.Scan();
+        }
+
+        /// <summary>
         /// A picture of one colour with a square of another in its top left quarter.
         /// </summary>
         public static string Draw(string folder, string name, int size, Color back, Color square) {

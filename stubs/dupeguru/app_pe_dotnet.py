@@ -36,6 +36,18 @@ def blocks_match(blocks1, blocks2):
     diff = sum(abs(a - b) for c1, c2 in zip(blocks1, blocks2) for a, b in zip(c1, c2))
     return max(0, 100 - round(diff * 100.0 / (len(blocks1) * 3 * 255)))
 
+def normalize_blocks(blocks, dimensions):
+    """The callback's grid, whose count of blocks varies with the picture's size (blocks of at least
+    one pixel, the remainder dropped), sampled to BLOCK_COUNT x BLOCK_COUNT so that scaled copies
+    compare block for block."""
+    width = dimensions[0]
+    columns = width // max(1, width // BLOCK_COUNT) if width else 0
+    if not columns or len(blocks) % columns:
+        return blocks
+    rows = len(blocks) // columns
+    return [blocks[(r * rows // BLOCK_COUNT) * columns + c * columns // BLOCK_COUNT]
+            for r in range(BLOCK_COUNT) for c in range(BLOCK_COUNT)]
+
 def parse_blocks(hex_string):
     return [tuple(int(hex_string[i + j:i + j + 2], 16) for j in (0, 2, 4))
             for i in range(0, len(hex_string) - 5, 6)]
@@ -371,7 +383,8 @@ class DupeGuruPE(object):
     def Scan(self):
         pictures = []
         for path, state in self.directories.files():
+            picture = File(path, int(state == REFERENCE))
             blocks = self._get_blocks(path)
             if blocks is not None:
-                pictures.append((File(path, int(state == REFERENCE)), blocks))
+                pictures.append((picture, normalize_blocks(blocks, picture.dimensions)))
         self.results.set_groups(self.scanner.get_groups(pictures, self.ignore_list))
