@@ -79,11 +79,10 @@ class File(object):
         self.path = Path(new_path)
 
     def value(self, key):
-        """The real value behind the display column `key`, for sorting."""
         path = self.path.path
         return [os.path.basename(path).lower(), os.path.dirname(path).lower(), self.size,
                 os.path.splitext(path)[1].lower(), self.dimensions[0] * self.dimensions[1],
-                self.ctime, self.mtime, self.match, 0][key]
+                self.ctime, self.mtime, self.match][key]
 
     def to_dict(self):
         return {'path': self.path.path, 'is_ref': self.is_ref, 'dimensions': self.dimensions,
@@ -170,19 +169,20 @@ class Results(object):
             group.ref = None
             self.groups.remove(group)
 
+    def value(self, dupe, key):
+        """The real value behind the display column `key`, for sorting."""
+        return len(self.get_group_of_duplicate(dupe).dupes) if key == 8 else dupe.value(key)
+
     def sort_dupes(self, key, asc, delta):
         def value(dupe):
-            result = dupe.value(key)
+            result = self.value(dupe, key)
             if delta and key in (2, 5, 6):
                 result -= self.get_group_of_duplicate(dupe).ref.value(key)
             return result
         self.dupes.sort(key=value, reverse=not asc)
 
     def sort_groups(self, key, asc):
-        if key == 8:
-            self.groups.sort(key=lambda group: len(group.dupes), reverse=not asc)
-        else:
-            self.groups.sort(key=lambda group: group.ref.value(key), reverse=not asc)
+        self.groups.sort(key=lambda group: self.value(group.ref, key), reverse=not asc)
 
 
 class Folder(object):
