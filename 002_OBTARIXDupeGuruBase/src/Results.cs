@@ -413,8 +413,9 @@ namespace OBTARIX.DupeGuru.Base
             {
                 _Lock();
                 PyInt count=PyInt.AsInt(_py.GetAttr("mark_count"));
+                Int32 markCount=count.ToInt32();
                 _Unlock();
-                return count.ToInt32();
+                return markCount;
             }
         }
         /// <summary>
