@@ -48,10 +48,10 @@ namespace dupeGuru_PE
         {
             // FullPath holds one element per level, so a path longer than one is a duplicate under
             // a group; duplicates never have children, keeping the tree two levels deep.
-            if (((object[])treePath.FullPath).Length > 1)
+            if (treePath.FullPath.Length > 1)
                 return 0;
             if (treePath.IsEmpty()) //Root, provide group
-                return (OBTARIX.DupeGuru.Base.Global.App.Results.Groups.Count);
+                return OBTARIX.DupeGuru.Base.Global.App.Results.Groups.Count;
 
             DuplicateFile node = (DuplicateFile)treePath.LastNode;
 
