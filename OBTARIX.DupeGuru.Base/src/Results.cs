@@ -483,8 +483,8 @@ namespace OBTARIX.DupeGuru.Base
         public Boolean IsMarked(DuplicateFile dupe)
         {
             _Lock();
-            PyObject markable = _py.InvokeMethod("is_marked", dupe._py);
-            Boolean result = PyInt.AsInt(markable).ToInt16() > 0;
+            PyObject marked = _py.InvokeMethod("is_marked", dupe._py);
+            Boolean result = PyInt.AsInt(marked).ToInt16() > 0;
             _Unlock();
             return result;
         }
