@@ -12,7 +12,7 @@ namespace dupeGuru_PE {
         new public string Directory {get {return data[1];}}
         new public string Size {get {return data[2];}}
         new public string Extension {get {return data[3];}}
-        new public string Dimensions {get {return data[4];}}
+        public string Dimensions {get {return data[4];}}
         new public string Creation {get {return data[5];}}
         new public string Modification {get {return data[6];}}
         new public string Match {get {return data[7];}}
