@@ -31,13 +31,13 @@ namespace OBTARIX.DupeGuru.Base
                 {
                     _items = new List<Directory>();
                     _Lock();
-                    PyObject pyList = _py.GetAttr("dirs");
-                    PyList pyListItems = PyList.AsList(pyList);
-                    for (Int32 i = 0; i < pyListItems.Length(); i++)
+                    PyObject pyDirs = _py.GetAttr("dirs");
+                    PyList pyList = PyList.AsList(pyDirs);
+                    for (Int32 i = 0; i < pyList.Length(); i++)
                     {
                         // New wrappers every time the list is built, so each keeps its own state
                         // cache.
-                        Directory dir = new Directory(pyListItems[i]);
+                        Directory dir = new Directory(pyList[i]);
                         _items.Add(dir);
                     }
                     _Unlock();
